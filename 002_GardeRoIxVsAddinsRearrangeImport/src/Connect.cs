@@ -22,6 +22,40 @@ namespace GardeRo.Ix.VsAddins.RearrangeImportStatementsAddin
         {
         }
 
+        /// <summary>Implements the OnConnection method of the IDTExtensibility2 interface. Receives notification that the Add-in is being loaded.</summary>
+        /// <param term='application'>Root object of the host application.</param>
+        /// <param term='connectMode'>Describes how the Add-in is being loaded.</param>
+        /// <param term='addInInst'>Object representing this Add-in.</param>
+        /// <seealso class='IDTExtensibility2' />
+        public void OnConnection(object application, ext_ConnectMode connectMode, object addInInst, ref Array custom)
+        {
+            _applicationObject = (DTE2)application;
+            _addInInstance = (AddIn)addInInst;
+            if(connectMode == ext_ConnectMode.ext_cm_UISetup)
+            {
+                object[] contextGUIDS = new object[] { };
+                Commands2 commands = (Commands2)_applicationObject.Commands;
+                CommandBar codeWindowBar = ((CommandBars)_applicationObject.CommandBars)["Code Window"];
+                try
+                {
+                    _command = commands.AddNamedCommand2(_addInInstance, _commandName, "Rearrange Import Statements", "Sorts the import statements of the active document", true, 59, ref contextGUIDS, (int)vsCommandStatus.vsCommandStatusSupported + (int)vsCommandStatus.vsCommandStatusEnabled, (int)vsCommandStyle.vsCommandStylePictAndText, vsCommandControlType.vsCommandControlTypeButton);
+                    _command.AddControl(codeWindowBar, 1);
+                }
+                catch(System.ArgumentException)
+                {
+                    // The command exists already.
+                }
+            }
+        }
+
+        /// <summary>Implements the OnDisconnection method of the IDTExtensibility2 interface. Receives notification that the Add-in is being unloaded.</summary>
+        /// <param term='disconnectMode'>Describes how the Add-in is being unloaded.</param>
+        /// <param term='custom'>Array of parameters that are host application specific.</param>
+        /// <seealso class='IDTExtensibility2' />
+        public void OnDisconnection(ext_DisconnectMode disconnectMode, ref Array custom)
+        {
+        }
+
         /// <summary>Implements the OnAddInsUpdate method of the IDTExtensibility2 interface. Receives notification when the collection of Add-ins has changed.</summary>
         /// <param term='custom'>Array of parameters that are host application specific.</param>
         /// <seealso class='IDTExtensibility2' />
@@ -247,7 +281,7 @@ namespace GardeRo.Ix.VsAddins.RearrangeImportStatementsAddin
 			                			elemEnum.MoveNext();
 			                			var elem = elemEnum.Current;
 			                			fileCodeModel.Remove(elem.Value.UsingElement);
-			                			usingText = elem.Value.ImportNs;
+			                			usingText = elem.Key;
 		                				// The prefix is the text up to and including the first
 		                				// period, for example "A." for "A.System.Text"; a change
 		                				// of prefix between neighbours adds a blank line.

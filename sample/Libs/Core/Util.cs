@@ -1,0 +1,7 @@
+namespace Core
+{
+    public static class Util
+    {
+        public const string Name = "Core";
+    }
+}
