@@ -1,4 +1,3 @@
-using System;
 using Extensibility;
 using EnvDTE;
 using EnvDTE80;

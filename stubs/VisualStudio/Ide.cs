@@ -34,7 +34,7 @@ namespace VisualStudio
         {
             Document = document == null ? null : new TextDocument(document, caretLine);
             ActiveWindow = document == null ? null : Path.GetFileName(document);
-            Solution = new Solution(folder, path => path == Document?.Path ? Document.CodeModel : null);
+            Solution = new Solution(folder, path => Document != null && path == Document.Path ? Document.CodeModel : null);
             AddIn = Stub.Make<AddIn>(null, new Dictionary<string, Func<object[], object>> { ["get_ProgID"] = a => progId });
 
             Document activeDocument = Document == null ? null : Stub.Make<Document>(null, new Dictionary<string, Func<object[], object>> {

@@ -38,10 +38,10 @@ namespace VisualStudio
         /// <param name="codeModel">The code model of a file, null for all but the active document.</param>
         public Solution(string folder, Func<string, FileCodeModel> codeModel)
         {
-            _folder = System.IO.Path.GetFullPath(folder);
+            _folder = Path.GetFullPath(folder);
             _codeModel = codeModel;
             _root = NewNode(null, null);
-            Load(NewNode(_root, System.IO.Path.GetFileName(_folder.TrimEnd('/', '\\'))), _folder, null, false);
+            Load(NewNode(_root, Path.GetFileName(_folder.TrimEnd('/', '\\'))), _folder, null, false);
             Explorer = Stub.Make<UIHierarchy>(null, new Dictionary<string, Func<object[], object>> {
                 ["get_UIHierarchyItems"] = a => _root.Items,
                 ["GetItem"] = a => Find((string)a[0]).Item });
@@ -51,7 +51,7 @@ namespace VisualStudio
         public ProjectItem ItemOf(string path)
         {
             ProjectItem item;
-            return _items.TryGetValue(System.IO.Path.GetFullPath(path), out item) ? item : null;
+            return _items.TryGetValue(Path.GetFullPath(path), out item) ? item : null;
         }
 
         private static bool IsProjectFile(string path)
@@ -69,7 +69,7 @@ namespace VisualStudio
                 {
                     continue;
                 }
-                Node node = NewNode(parent, System.IO.Path.GetFileName(path));
+                Node node = NewNode(parent, Path.GetFileName(path));
                 if (inProject)
                 {
                     node.Object = NewItem(node, owner, path);
@@ -80,7 +80,7 @@ namespace VisualStudio
                     continue;
                 }
                 string projectFile = Directory.GetFiles(path).FirstOrDefault(IsProjectFile);
-                string uniqueName = System.IO.Path.GetRelativePath(_folder, projectFile ?? path);
+                string uniqueName = Path.GetRelativePath(_folder, projectFile ?? path);
                 ProjectItem parentItem = owner == null ? null : NewItem(node, owner, null);
                 Project project = Stub.Make<Project>(null, new Dictionary<string, Func<object[], object>> {
                     ["get_Name"] = a => node.Name,
