@@ -9,15 +9,23 @@ namespace GardeRo.Ix.VsAddins.Tests
         private const string Command = "command GardeRo.Ix.VsAddins.RearrangeImportStatementsAddin.Connect.RearrangeImportStatementsAddin on Code Window\n";
 
         [Theory]
-        [InlineData("1", "\n\n")] // the blank line that was there stays beside the inserted one
-        [InlineData("5", "\n")]   // the blank run under the caret is deleted first
-        public void SortsTheUsingsIntoGroups(string caretLine, string blankLines)
+        [InlineData("1")]  // the caret above the blank run under the usings
+        [InlineData("5")]  // the caret on it
+        [InlineData("16")] // the caret on the document's last line
+        public void SortsTheUsingsIntoGroups(string caretLine)
         {
             string original = File.ReadAllText(Path.Combine(Start.Sample(), "App/Program.cs"));
-            string expected = "using System;\n\nusing Microsoft.Win32;\n\nusing Core;\nusing Newtonsoft.Json;\n" + blankLines
+            string expected = "using System;\n\nusing Microsoft.Win32;\n\nusing Core;\nusing Newtonsoft.Json;\n\n"
                 + original.Substring(original.IndexOf("namespace App"));
             Assert.Equal(Command + "status Supported and Enabled\nhandled True\nselected none\nactive window Program.cs\ntext:\n" + expected,
                 Start.Run(AddIn, "App/Program.cs", caretLine));
+        }
+
+        [Fact]
+        public void LeavesOtherAssembliesUnresolved()
+        {
+            Start.Run(AddIn, "App/Program.cs");
+            Assert.Throws<FileNotFoundException>(() => System.Reflection.Assembly.Load("NoSuchAssembly"));
         }
 
         [Fact]

@@ -125,9 +125,9 @@ namespace GardeRo.Ix.VsAddins.RearrangeImportStatementsAddin
 					if(_applicationObject.ActiveDocument != null)
 					{
 						AppDomain currentDomain = AppDomain.CurrentDomain;
-	            		// Every assembly that fails to resolve while this runs is answered with
-	            		// this add-in's own assembly, so the configuration section type can be
-	            		// found; the handler is added on each call and never removed.
+	            		// While the configuration is read, a request for this add-in's assembly
+	            		// that fails to resolve is answered with it, so the configuration section
+	            		// type can be found; the handler is removed again afterwards.
 	            		currentDomain.AssemblyResolve += new ResolveEventHandler(this.ResolveAssemblyEventHandler);
 						
 						Dictionary<string, string> prefixes = new Dictionary<string, string>();
@@ -179,6 +179,10 @@ namespace GardeRo.Ix.VsAddins.RearrangeImportStatementsAddin
 		                    // document is changed.
 		                    throw;
 		                }
+		                finally
+		                {
+		                    currentDomain.AssemblyResolve -= new ResolveEventHandler(this.ResolveAssemblyEventHandler);
+		                }
 		                
 		                
 						try
@@ -189,6 +193,7 @@ namespace GardeRo.Ix.VsAddins.RearrangeImportStatementsAddin
 			                if(fileCodeModel != null)
 			                {
 			                	EditPoint startUsingsEditPoint = null;
+			                	int endUsingsLine = 0;
 			                	System.CodeDom.CodeNamespace codeNs = null;
 			                	// Ordinal-insensitive invariant culture sorting decides the final
 			                	// order; a namespace imported twice gives a duplicate key and Add
@@ -210,6 +215,7 @@ namespace GardeRo.Ix.VsAddins.RearrangeImportStatementsAddin
 			                			}
 			                			
 			                			usingText = editPoint.GetText(elem.EndPoint);
+			                			endUsingsLine = elem.EndPoint.Line;
 			                			// The namespace is taken as the second token, so "using
 			                			// System.Text;" gives "System.Text"; a statement with an
 			                			// alias or extra spaces yields a different token.
@@ -242,11 +248,12 @@ namespace GardeRo.Ix.VsAddins.RearrangeImportStatementsAddin
 			                		
 			                		System.Diagnostics.Debug.WriteLine("");
 			                		// Keep enumeration from throwing "collection changed" exceptions:
-			                		// Select the current line and delete it.
+			                		// Select the line below the import statements and delete it.
 			                		if(elem.Kind == vsCMElement.vsCMElementNamespace && startUsingsEditPoint != null)
 			                		{
 			                			startUsingsEditPoint.LineDown(1);
 			                			TextSelection selector = (TextSelection)(doc.Selection);
+			                			selector.GotoLine(endUsingsLine + 1, false);
 			                			selector.LineDown(true, 1);
 			                			// Lines are deleted while the selection is empty or only a
 			                			// line break, so only the blank run directly below is
@@ -353,8 +360,9 @@ namespace GardeRo.Ix.VsAddins.RearrangeImportStatementsAddin
         
         private System.Reflection.Assembly ResolveAssemblyEventHandler(Object sender, ResolveEventArgs args)
         {
-            // Always returns this add-in's assembly, whatever assembly was asked for.
-            return System.Reflection.Assembly.GetExecutingAssembly();
+            // Answers only a request for this add-in's own assembly.
+            System.Reflection.Assembly assembly = System.Reflection.Assembly.GetExecutingAssembly();
+            return new System.Reflection.AssemblyName(args.Name).Name == assembly.GetName().Name ? assembly : null;
         }
 
         /// <summary>
