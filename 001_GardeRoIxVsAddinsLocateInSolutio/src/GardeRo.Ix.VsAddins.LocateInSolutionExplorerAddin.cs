@@ -78,7 +78,7 @@ namespace GardeRo.Ix.VsAddins.LocateInSolutionExplorerAddin
 								{
 									item.ExpandView();
 									uiHierarchyItem.Select(vsUISelectionType.vsUISelectionTypeSelect);
-									_applicationObject.Windows.Item("{3AE79031-E1BC-11D0-8F78-00A0C9110057}").Activate();
+									_applicationObject.Windows.Item(Constants.vsWindowKindSolutionExplorer).Activate();
 								}
 
 								// A document with no ProjectItem leaves handled false; a project

@@ -92,9 +92,9 @@ namespace GardeRo.Ix.VsAddins.RearrangeImportStatementsAddin
                 if(commandName == _className + "." + _commandName)
                 {
 	                Document doc = _applicationObject.ActiveDocument;
-	                // This GUID is compared against the document kind; any other kind, or no
-	                // active document, reports the command as unsupported so it is hidden.
-	                if(doc != null && "{8E7B96A8-E33D-11D0-A6D5-00C04FB67F6A}" == doc.Kind)
+	                // Only a text document qualifies; any other kind, or no active document, reports the
+	                // command as unsupported so it is hidden.
+	                if(doc != null && Constants.vsDocumentKindText == doc.Kind)
 	                {
 	                	bool isSupportedLanguage = IsSupportedCodeView(doc.Language);
 	    				// An unsupported language leaves the command visible but disabled.

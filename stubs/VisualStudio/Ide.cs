@@ -19,9 +19,6 @@ namespace VisualStudio
 
     public class Ide
     {
-        private const string SolutionExplorerKind = "{3AE79031-E1BC-11D0-8F78-00A0C9110057}";
-        private const string TextDocumentKind = "{8E7B96A8-E33D-11D0-A6D5-00C04FB67F6A}";
-
         public readonly Solution Solution;
         public readonly TextDocument Document;
         public readonly List<NamedCommand> Commands = new List<NamedCommand>();
@@ -38,7 +35,7 @@ namespace VisualStudio
             AddIn = Stub.Make<AddIn>(null, new Dictionary<string, Func<object[], object>> { ["get_ProgID"] = a => progId });
 
             Document activeDocument = Document == null ? null : Stub.Make<Document>(null, new Dictionary<string, Func<object[], object>> {
-                ["get_Kind"] = a => TextDocumentKind,
+                ["get_Kind"] = a => Constants.vsDocumentKindText,
                 ["get_Language"] = a => Document.Language,
                 ["get_ProjectItem"] = a => Solution.ItemOf(document),
                 ["get_Selection"] = a => Document.Selection });
@@ -47,7 +44,7 @@ namespace VisualStudio
             Window solutionExplorer = Stub.Make<Window>(null, new Dictionary<string, Func<object[], object>> {
                 ["Activate"] = a => ActiveWindow = "Solution Explorer" });
             Windows windows = Stub.Make<Windows>(null, new Dictionary<string, Func<object[], object>> {
-                ["Item"] = a => (string)a[0] == SolutionExplorerKind ? solutionExplorer : throw new ArgumentException("There is no window " + a[0]) });
+                ["Item"] = a => (string)a[0] == Constants.vsWindowKindSolutionExplorer ? solutionExplorer : throw new ArgumentException("There is no window " + a[0]) });
             Commands2 commands = Stub.Make<Commands2>(null, new Dictionary<string, Func<object[], object>> {
                 ["AddNamedCommand2"] = a => AddCommand(((AddIn)a[0]).ProgID + "." + a[1]) });
             CommandBars commandBars = Stub.Make<CommandBars>(null, new Dictionary<string, Func<object[], object>> {
