@@ -42,7 +42,7 @@ namespace GardeRo.Ix.VsAddins.LocateInSolutionExplorerAddin
 				{
 					// Only this add-in's command is reported as supported and enabled; others keep
 					// their status.
-					status = (vsCommandStatus) vsCommandStatus.vsCommandStatusSupported|vsCommandStatus.vsCommandStatusEnabled;
+					status = vsCommandStatus.vsCommandStatusSupported|vsCommandStatus.vsCommandStatusEnabled;
 					return;
 				}
 			}
@@ -107,7 +107,7 @@ namespace GardeRo.Ix.VsAddins.LocateInSolutionExplorerAddin
 
 			foreach(UIHierarchyItem uiHierarchyItem in uiHierarchyItems)
 			{
-				item = uiHierarchyItem.Object is ProjectItem ? (ProjectItem) uiHierarchyItem.Object : null;
+				item = uiHierarchyItem.Object as ProjectItem;
 
 				// A match needs the same containing project UniqueName and the same display name,
 				// so files of one name in other projects are passed over.

@@ -27,9 +27,7 @@ namespace GardeRo.Ix.VsAddins.RearrangeImportStatementsAddin
         {
             get
             {
-                OrderPositionCollection configObj =
-                (OrderPositionCollection)base["orderPositions"];
-                return configObj;
+                return (OrderPositionCollection)base["orderPositions"];
             }
         }
 
